@@ -888,7 +888,8 @@
         }
       }
 
-      newChoiceBtn.interactable = TrySetButtonStatus;
+      // An energy cost that Energy doesn't cover has already made the choice unpressable.
+      newChoiceBtn.interactable = newChoiceBtn.interactable && TrySetButtonStatus;
 
       newLockIcon.gameObject.SetActive(!TrySetButtonStatus);
 
@@ -1147,6 +1148,9 @@
 					return true;
 				case "unlocknode":
 				case "unlockNode":
+					// The last argument is the whole argument text again; it is dropped before the
+					// rest are joined into the node name.
+					Array.Resize(ref args, args.Length - 1);
 					UnlockDialNode(args);
 					return true;
 				case "leftThoughts":
@@ -2082,7 +2086,10 @@
     {
       if (SSL.Exists("slot" + parserData.MySaveSlot + "/" + currentDial + "/" + myDest + ".nav"))
       {
-        SSL.LoadJSON<List<Passage>>(ref VisitedPassages, "slot" + parserData.MySaveSlot + "/" + currentDial + "/" + myDest + ".nav", true);
+        // SaveCustom writes the outcome as a BookmarkData, so its saved path is replayed.
+        BookmarkData tmp = new BookmarkData();
+        SSL.LoadJSON<BookmarkData>(ref tmp, "slot" + parserData.MySaveSlot + "/" + currentDial + "/" + myDest + ".nav", true);
+        VisitedPassages = tmp.SavedBookmark;
         for (int i = 1; i < VisitedPassages.Count; i++)
         {
           if (i == 1)

@@ -387,9 +387,9 @@ namespace Fleece
 
                     if (end.Success)
                     {
-                        // contentEnd points at the character just before the endif, so the text
-                        // kept in a branch stops there.
-                        contentEnd = end.Index - 1;
+                        // contentEnd points at where the endif stood, so the text kept in a branch
+                        // stops just before it.
+                        contentEnd = end.Index;
                         lineEnd += RemoveBlock(ref x, end.Index, end.Length, true); //Remove the endif
                     }
 
