@@ -70,19 +70,23 @@ static class Program
                 if (!int.TryParse(arg, out n) || n < 0 || n >= e.choices.Count)
                     return "there is no choice " + arg;
                 Button choice = e.choices[n];
-                string state = Refusal(choice, "choice " + n);
-                if (state != null && (words[0] == "choose" || !choice.gameObject.activeSelf))
-                    return state;
-                if (words[0] == "choose")
-                    choice.GetComponent<ChoiceBtn>().SelectChoice();
-                else
+                if (!choice.gameObject.activeSelf)
+                    return "choice " + n + " is hidden";
+                if (words[0] == "hover")
                     choice.GetComponent<ChoiceBtn>().HoverOverActivation();
+                else if (!choice.interactable)
+                    return "choice " + n + " is not pressable";
+                else
+                    choice.GetComponent<ChoiceBtn>().SelectChoice();
                 return null;
             case "pick":
                 if (!int.TryParse(arg, out n) || n < 0 || n >= scene.VisibleGrid().Count)
                     return "there is no button " + arg + " on this page";
                 Button node = scene.VisibleGrid()[n];
-                return Refusal(node, "button " + n) ?? Do(() => node.GetComponent<OvermapBtn>().SelectDial());
+                string refused = Refusal(node, "button " + n);
+                if (refused == null)
+                    node.GetComponent<OvermapBtn>().SelectDial();
+                return refused;
             case "type":
                 string[] field = (arg ?? "").Split(' ', 2);
                 object input = typeof(MMEngine).GetField(field[0])?.GetValue(e);
@@ -98,13 +102,20 @@ static class Program
         MethodInfo method = typeof(MMEngine).GetMethods().FirstOrDefault(m => m.Name == words[0] && m.GetParameters().Length == (arg == null ? 0 : 1));
         if (method == null)
             return "no button calls " + line;
-        foreach (var (name, button) in buttons.Where(b => b.method == method.Name))
+        string button = buttons.FirstOrDefault(b => b.method == method.Name).button;
+        FieldInfo buttonField = button == null ? null : typeof(MMEngine).GetField(string.Format(button, arg));
+        string refusal = buttonField == null ? null : Refusal((Button)buttonField.GetValue(e), buttonField.Name);
+        if (refusal != null)
+            return refusal;
+        object[] values;
+        try
         {
-            string refusal = Refusal((Button)typeof(MMEngine).GetField(string.Format(button, arg)).GetValue(e), string.Format(button, arg));
-            if (refusal != null)
-                return refusal;
+            values = method.GetParameters().Select(p => Argument(p.ParameterType, arg, e)).ToArray();
         }
-        object[] values = method.GetParameters().Select(p => Convert(p.ParameterType, arg, e)).ToArray();
+        catch (Exception ex) when (ex is FormatException || ex is OverflowException || ex is ArgumentException)
+        {
+            return method.Name + " can't take " + arg;
+        }
         try
         {
             method.Invoke(e, values);
@@ -116,12 +127,12 @@ static class Program
         return null;
     }
 
-    static object Convert(Type type, string arg, MMEngine e)
+    static object Argument(Type type, string arg, MMEngine e)
     {
         if (type == typeof(int)) return int.Parse(arg);
         if (type == typeof(bool)) return bool.Parse(arg);
         if (type.IsEnum) return Enum.Parse(type, arg);
-        if (type == typeof(Image)) return typeof(MMEngine).GetField(arg).GetValue(e);
+        if (type == typeof(Image)) return typeof(MMEngine).GetField(arg)?.GetValue(e) as Image ?? throw new ArgumentException(arg);
         return arg;
     }
 
@@ -131,12 +142,6 @@ static class Program
             return name + " is hidden";
         if (!b.interactable)
             return name + " is not pressable";
-        return null;
-    }
-
-    static string Do(Action action)
-    {
-        action();
         return null;
     }
 }
