@@ -52,6 +52,7 @@ public class GameScene
         engine.DivineBlanket.transform.SetParent(divine.transform);
         engine.DivineWindow.transform.SetParent(divine.transform);
         engine.DivineText.transform.SetParent(engine.DivineWindow.transform);
+        engine.choiceParent.SetParent(engine.choiceBox.transform);
         engine.OvermapGrid.AddComponent<GridLayoutGroup>();
         engine.ChoiceListPrefab.gameObject.AddComponent<ChoiceBtn>();
         engine.OvermapPrefab.myBtn = engine.OvermapPrefab.gameObject.AddComponent<Button>();
@@ -112,7 +113,7 @@ public class GameScene
         if (e.DialogueTab.activeSelf)
         {
             lines.Add("text: " + e.dialogueText.text);
-            foreach (Button b in e.choices)
+            foreach (Button b in e.choiceBox.activeSelf ? e.choices : new List<Button>())
             {
                 Transform label = b.transform.GetChild(0);
                 string state = !b.gameObject.activeSelf ? "hidden" : label.GetChild(0).gameObject.activeSelf ? "locked" : b.interactable ? "pressable" : "not pressable";
