@@ -55,8 +55,7 @@ public class GameScene
         engine.choiceParent.SetParent(engine.choiceBox.transform);
         engine.OvermapGrid.AddComponent<GridLayoutGroup>();
         engine.ChoiceListPrefab.gameObject.AddComponent<ChoiceBtn>();
-        engine.OvermapPrefab.myBtn = engine.OvermapPrefab.gameObject.AddComponent<Button>();
-        engine.OvermapPrefab.myBtn.image = engine.OvermapPrefab.gameObject.AddComponent<Image>();
+        engine.OvermapPrefab.myBtn = AddButton(engine.OvermapPrefab.gameObject);
         engine.OvermapPrefab.myTxt = engine.OvermapPrefab.gameObject.AddComponent<SuperTextMesh>();
         engine.OptionsText.size = 45;
 
@@ -68,10 +67,14 @@ public class GameScene
     static Component Make(string name, Type type)
     {
         var go = new GameObject(name);
-        Component c = go.AddComponent(type);
-        if (c is Button b)
-            b.image = go.AddComponent<Image>();
-        return c;
+        return type == typeof(Button) ? AddButton(go) : go.AddComponent(type);
+    }
+
+    static Button AddButton(GameObject go)
+    {
+        Button b = go.AddComponent<Button>();
+        b.image = go.AddComponent<Image>();
+        return b;
     }
 
     /// <summary>
@@ -115,9 +118,7 @@ public class GameScene
             lines.Add("text: " + e.dialogueText.text);
             foreach (Button b in e.choiceBox.activeSelf ? e.choices : new List<Button>())
             {
-                Transform label = b.transform.GetChild(0);
-                string state = !b.gameObject.activeSelf ? "hidden" : label.GetChild(0).gameObject.activeSelf ? "locked" : b.interactable ? "pressable" : "not pressable";
-                lines.Add("choice " + e.choices.IndexOf(b) + ": " + label.GetComponent<SuperTextMesh>().text + " [" + state + "]");
+                lines.Add("choice " + e.choices.IndexOf(b) + ": " + b.transform.GetChild(0).GetComponent<SuperTextMesh>().text + " [" + ChoiceState(b) + "]");
             }
             if (e.ContinueBtn.gameObject.activeSelf)
                 lines.Add("button: " + e.continueTxt.text);
@@ -134,8 +135,9 @@ public class GameScene
             lines.Add("divine window: " + e.DivineText.text);
         if (e.OverMapTab.activeSelf || e.BookmarkTab.activeSelf)
         {
-            foreach (Button b in VisibleGrid())
-                lines.Add("node " + VisibleGrid().IndexOf(b) + ": " + b.GetComponent<SuperTextMesh>().text + (b.interactable ? " [pressable]" : " [not pressable]"));
+            List<Button> nodes = VisibleGrid();
+            for (int i = 0; i < nodes.Count; i++)
+                lines.Add("node " + i + ": " + nodes[i].GetComponent<SuperTextMesh>().text + " [" + Pressable(nodes[i]) + "]");
         }
         if (e.OverMapTab.activeSelf)
             lines.Add("enter " + Pressable(e.EnterTimelineBtn) + ", continue " + Pressable(e.ContinueLastBtn) + ", bookmarks " + Pressable(e.BookMarkBtn));
@@ -155,6 +157,18 @@ public class GameScene
         e.SFX.lastOneShot = null;
         Add(lines, "music: ", e.activeBgm == null ? "" : e.activeBgm.clip + " at " + e.activeBgm.volume.ToString("0.00"));
         return string.Join("\n", lines);
+    }
+
+    /// <summary>
+    /// A choice button is hidden, locked (disabled, with the lock shown), not pressable or pressable.
+    /// </summary>
+    public static string ChoiceState(Button b)
+    {
+        if (!b.gameObject.activeSelf)
+            return "hidden";
+        if (b.transform.GetChild(0).GetChild(0).gameObject.activeSelf)
+            return "locked";
+        return Pressable(b);
     }
 
     static void Add(List<string> lines, string label, string value)

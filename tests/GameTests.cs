@@ -55,11 +55,7 @@ public class GameTests : IDisposable
         Ok();
     }
 
-    string State(int n)
-    {
-        Button b = e.choices[n];
-        return !b.gameObject.activeSelf ? "hidden" : b.transform.GetChild(0).GetChild(0).gameObject.activeSelf ? "locked" : b.interactable ? "pressable" : "not pressable";
-    }
+    string State(int n) => GameScene.ChoiceState(e.choices[n]);
 
     [Fact]
     public void Start_resets_visited_fades_the_trees_in_and_shows_the_main_menu()

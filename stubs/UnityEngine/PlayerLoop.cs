@@ -54,11 +54,12 @@ namespace UnityEngine
         /// </summary>
         public static void Step()
         {
-            foreach (MonoBehaviour b in ActiveBehaviours().Where(b => started.Add(b)).ToList())
+            List<MonoBehaviour> active = ActiveBehaviours();
+            foreach (MonoBehaviour b in active.Where(b => started.Add(b)).ToList())
             {
                 Call(b, "Start");
             }
-            foreach (MonoBehaviour b in ActiveBehaviours())
+            foreach (MonoBehaviour b in active)
             {
                 Call(b, "Update");
             }

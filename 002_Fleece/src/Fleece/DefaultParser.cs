@@ -72,6 +72,8 @@ namespace Fleece
 			string right = arg1isVariable ? StringValue(arg1, negateArg1) : arg1;
 			int l, r;
 			bool lb, rb;
+			bool numbers = int.TryParse(left, out l) & int.TryParse(right, out r);
+			bool flags = bool.TryParse(left, out lb) & bool.TryParse(right, out rb);
 			switch (op)
 			{
 				case Operator.Equal:
@@ -79,17 +81,17 @@ namespace Fleece
 				case Operator.NotEqual:
 					return !string.Equals(left, right, StringComparison.OrdinalIgnoreCase);
 				case Operator.Less:
-					return int.TryParse(left, out l) && int.TryParse(right, out r) && l < r;
+					return numbers && l < r;
 				case Operator.Greater:
-					return int.TryParse(left, out l) && int.TryParse(right, out r) && l > r;
+					return numbers && l > r;
 				case Operator.LEqual:
-					return int.TryParse(left, out l) && int.TryParse(right, out r) && l <= r;
+					return numbers && l <= r;
 				case Operator.GEqual:
-					return int.TryParse(left, out l) && int.TryParse(right, out r) && l >= r;
+					return numbers && l >= r;
 				case Operator.And:
-					return bool.TryParse(left, out lb) && bool.TryParse(right, out rb) && lb && rb;
+					return flags && lb && rb;
 				case Operator.Or:
-					return bool.TryParse(left, out lb) && bool.TryParse(right, out rb) && (lb || rb);
+					return flags && (lb || rb);
 				default:
 					return false;
 			}
