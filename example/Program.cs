@@ -70,19 +70,18 @@ static class Program
                 if (!int.TryParse(arg, out n) || n < 0 || n >= e.choices.Count)
                     return "there is no choice " + arg;
                 Button choice = e.choices[n];
-                if (!choice.gameObject.activeSelf)
-                    return "choice " + n + " is hidden";
-                if (words[0] == "hover")
+                // A hover reaches a shown choice even where it can't be pressed.
+                string refusedChoice = words[0] == "hover" && choice.gameObject.activeSelf ? null : Refusal(choice, "choice " + n);
+                if (refusedChoice == null && words[0] == "hover")
                     choice.GetComponent<ChoiceBtn>().HoverOverActivation();
-                else if (!choice.interactable)
-                    return "choice " + n + " is not pressable";
-                else
+                else if (refusedChoice == null)
                     choice.GetComponent<ChoiceBtn>().SelectChoice();
-                return null;
+                return refusedChoice;
             case "pick":
-                if (!int.TryParse(arg, out n) || n < 0 || n >= scene.VisibleGrid().Count)
+                var grid = scene.VisibleGrid();
+                if (!int.TryParse(arg, out n) || n < 0 || n >= grid.Count)
                     return "there is no button " + arg + " on this page";
-                Button node = scene.VisibleGrid()[n];
+                Button node = grid[n];
                 string refused = Refusal(node, "button " + n);
                 if (refused == null)
                     node.GetComponent<OvermapBtn>().SelectDial();
