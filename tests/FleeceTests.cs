@@ -144,6 +144,13 @@ public class FleeceTests
 
         Assert.Equal("", Parse("<<set $Gold to 8>>"));
         Assert.Equal("8", Vars.StringValue("Gold", false));
+
+        // An endif alone on the passage's last line, played line by line as the game plays it.
+        main.text = "You wait.\n<<if $shy>>\nThe lamp burns.\n<<else>>\nThe lamp is dark.\n<<endif>>";
+        var d = new Drawstring();
+        Assert.Equal(("You wait.", "The lamp is dark.", "[ENDOFPASSAGE]"), (d.Begin(main), d.Continue(), d.Continue()));
+        Vars.SetValue("shy", Parser.Operator.To, "True", false, false);
+        Assert.Equal(("You wait.", "The lamp burns.", "[ENDOFPASSAGE]"), (d.Begin(main), d.Continue(), d.Continue()));
     }
 
     [Fact]

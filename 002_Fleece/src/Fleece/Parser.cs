@@ -387,10 +387,11 @@ namespace Fleece
 
                     if (end.Success)
                     {
-                        // contentEnd points at where the endif stood, so the text kept in a branch
-                        // stops just before it.
-                        contentEnd = end.Index;
                         lineEnd += RemoveBlock(ref x, end.Index, end.Length, true); //Remove the endif
+                        // contentEnd points at where the endif stood, or at the end of the text when
+                        // the newline before it went with it, so the text kept in a branch stops
+                        // just before it.
+                        contentEnd = System.Math.Min(end.Index, x.Length);
                     }
 
                     // If the block runs past the current line, the line end is pushed out so the
