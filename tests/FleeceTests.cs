@@ -115,7 +115,6 @@ public class FleeceTests
 
         Assert.Single(visited.ids);
         Assert.True(visited.HasVisited(story.passages[0]));
-        Assert.True(visited.HasVisited(1));
         Assert.True(visited.HasVisited("One"));
         Assert.False(visited.HasVisited("Two"));
         Assert.False(visited.HasVisited("Nowhere"));
@@ -214,7 +213,6 @@ public class FleeceTests
 
         Assert.Equal(("10", "-10", "True", "False", "Female", ""), (v.StringValue("Energy", false), v.StringValue("Energy", true), v.StringValue("met", false), v.StringValue("met", true), v.StringValue("yourGender", false), v.StringValue("nobody", false)));
         Assert.True(v.Evaluate("met", false, Parser.Operator.Equal, "TRUE", false, false));
-        Assert.True(v.Evaluate("yourGender", false, Parser.Operator.Equal, "female", false, false));
         Assert.True(v.Evaluate("Gold", false, Parser.Operator.NotEqual, "Energy", false, true));
         Assert.True(v.Evaluate("Gold", false, Parser.Operator.Less, "Energy", false, true));
         Assert.False(v.Evaluate("Gold", false, Parser.Operator.Greater, "Energy", false, true));

@@ -62,7 +62,9 @@ public class GameTests : IDisposable
     {
         scene = NewScene();
         Story.settings.visited.ids.Add(7);
-        scene.Start();
+        PlayerLoop.StartScene();
+        Assert.All(e.TreeSet, t => Assert.True(t.GetComponent<Image>().color.a < 0.1f));
+        scene.Frames();
 
         Assert.Empty(Story.settings.visited.ids);
         Assert.All(e.TreeSet, t => Assert.True(t.GetComponent<Image>().color.a > 0.95f));
@@ -193,7 +195,9 @@ public class GameTests : IDisposable
         e.MyStory.passages.Add(first);
         e.MyStory.passages.Add(new Passage("Cmd2", new Vector2(), 51, root) { text = "<<clear()>>\n<<BGbedroom()>>\nDone" });
         Do(() => e.SelectSlot(1));
+        e.parserData.ints[0].data = 3;
         e.parserData.ints[1].data = 4;
+        e.parserData.bools[0].data = true;
         e.queuedDial = "Cmd";
         Do(e.LaunchDialogue);
 
@@ -202,7 +206,7 @@ public class GameTests : IDisposable
         Assert.Equal(Color.black.ToString(), e.LeftBG.color.ToString());
         Assert.True(e.parserData.LockedDialogues[1].data && e.parserBackup.LockedDialogues[1].data);
         Assert.True(e.parserData.DialogueNodes[1].IsUnlocked && e.parserBackup.DialogueNodes[1].IsUnlocked);
-        Assert.Equal((10000, 0), (Int("Energy"), Int("Connection")));
+        Assert.Equal((10000, 0, false), (Int("Energy"), Int("Connection"), e.parserData.bools[0].data));
 
         Ok();
         Assert.False(e.RightCharacter.gameObject.activeSelf);
@@ -229,23 +233,35 @@ public class GameTests : IDisposable
     [Fact]
     public void Rewind_restores_the_variables_saved_when_the_passage_was_left()
     {
-        ToChoices();
-        Choose(1);
-        Assert.Equal(2, Int("Connection"));
-        Do(e.GoBackToBranch);
-        Assert.Contains("I don't think we've met.", e.dialogueText.text);
-        Assert.Equal(0, Int("Connection"));
-        Assert.Equal("pressable", State(2));
+        // Gate -> Fork (the branch) -> Walk (one link) -> Arrive: the branch is two steps back.
+        var root = e.MyStory.folders[0];
+        var gate = new Passage("Gate", new Vector2(), 60, root) { text = "At the gate." };
+        var fork = new Passage("Fork", new Vector2(), 61, root) { text = "Which way?" };
+        var walk = new Passage("Walk", new Vector2(), 62, root) { text = "You walk." };
+        gate.CreateLink("", 61);
+        fork.CreateLink("[Left;0(Connection:2)]", 62);
+        fork.CreateLink("[Right]", 62);
+        walk.CreateLink("", 63);
+        e.MyStory.passages.AddRange(new[] { gate, fork, walk, new Passage("Arrive", new Vector2(), 63, root) { text = "You arrive." } });
+        Do(() => e.SelectSlot(1));
+        e.queuedDial = "Gate";
+        Do(e.LaunchDialogue);
+        Ok();
+        Choose(0);
+        Ok();
+        Assert.Equal(("You arrive.", 2), (e.dialogueText.text, Int("Connection")));
 
-        Choose(2);
+        Do(e.GoBackToBranch);
+        Assert.Equal(("Which way?", 0, 2), (e.dialogueText.text, Int("Connection"), e.choices.Count));
+        Choose(0);
+        Ok();
         Do(e.GoBackOneStep);
-        Assert.Equal(new[] { "Start", "Ball" }, e.VisitedPassages.Select(p => p.name));
-        Assert.Equal(4, e.choices.Count);
+        Assert.Equal(("You walk.", 2), (e.dialogueText.text, Int("Connection")));
+        Assert.Equal(new[] { "Gate", "Fork", "Walk" }, e.VisitedPassages.Select(p => p.name));
 
         Do(e.LaunchDialogue);
         Do(e.FastForward);
-        Assert.Equal("Ball", e.VisitedPassages.Last().name);
-        Assert.Equal(4, e.choices.Count);
+        Assert.Equal(("Fork", 2), (e.VisitedPassages.Last().name, e.choices.Count));
     }
 
     [Fact]
@@ -273,6 +289,7 @@ public class GameTests : IDisposable
         Do(e.SaveBookmark);
         Assert.True(Saved("slot1/bookmarks/1.nav"));
         Assert.False(e.BookmarkSaver.activeSelf);
+        Choose(0);
 
         Do(e.tmpLaunchOverMap);
         Assert.True(e.BookMarkBtn.interactable);
@@ -281,6 +298,7 @@ public class GameTests : IDisposable
         Pick(0);
         Assert.Equal("1", e.queuedDial);
         Do(e.LoadBookMark);
+        Assert.True(e.DialogueTab.activeSelf);
         Assert.StartsWith("\"Good evening", e.dialogueText.text);
 
         Do(e.tmpLaunchBookmark);
@@ -405,16 +423,6 @@ public class GameTests : IDisposable
         e.LoadLocks();
         Assert.Equal((true, 5, 4, true), (data.LockedDialogues[0].data, data.LockedStats[0].data, data.LockedStats[1].data, data.DialogueNodes[1].IsUnlocked));
         Assert.Equal(4, backup.LockedStats[1].data);
-    }
-
-    [Fact]
-    public void ResetStats_zeroes_the_variables_but_refills_energy()
-    {
-        e.parserData.ints[0].data = 3;
-        e.parserData.ints[1].data = 4;
-        e.parserData.bools[0].data = true;
-        e.resetStats();
-        Assert.Equal((10000, 0, false), (Int("Energy"), Int("Connection"), e.parserData.bools[0].data));
     }
 
     [Fact]
