@@ -101,6 +101,8 @@ static class Program
         MethodInfo method = typeof(MMEngine).GetMethods().FirstOrDefault(m => m.Name == words[0] && m.GetParameters().Length == (arg == null ? 0 : 1));
         if (method == null)
             return "no button calls " + line;
+        if (method.Name == "SetPCName")
+            return "no button calls SetPCName: the special name is a supporter reward, chosen through SpecialNameSet";
         string button = buttons.FirstOrDefault(b => b.method == method.Name).button;
         FieldInfo buttonField = button == null ? null : typeof(MMEngine).GetField(string.Format(button, arg));
         string refusal = buttonField == null ? null : Refusal((Button)buttonField.GetValue(e), buttonField.Name);

@@ -395,7 +395,7 @@ public class GameTests : IDisposable
         Assert.Equal("Waltz", e.activeBgm.clip.name);
         Assert.Same(e.bgm2, e.activeBgm);
         Assert.True(e.activeBgm.volume >= e.bgmVolume);
-        Assert.False(e.bgm.isPlaying);
+        Assert.True(e.bgm.volume < 0.02f);
         Do(() => e.PlayBGM("Missing"));
         Assert.Equal("Waltz", e.activeBgm.clip.name);
 

@@ -1,5 +1,6 @@
-// Stand-in for Unity's assets, Resources, audio and application services (UnityEngine). Art and sound
-// are blank placeholders named after their files; audio is silent.
+// Stand-in for Unity's assets, Resources, audio and application services, Debug, Screen, Canvas and
+// the inspector attributes (UnityEngine). Art and sound are blank placeholders named after their
+// files; audio is silent.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -18,7 +19,6 @@ namespace UnityEngine
     {
         public float volume = 1f;
         public AudioClip clip;
-        public bool isPlaying;
         /// <summary>
         /// The clip last played with PlayOneShot.
         /// </summary>
@@ -26,12 +26,10 @@ namespace UnityEngine
 
         public void Play()
         {
-            isPlaying = true;
         }
 
         public void Stop()
         {
-            isPlaying = false;
         }
 
         public void PlayOneShot(AudioClip oneShot)
@@ -55,7 +53,6 @@ namespace UnityEngine
         /// </summary>
         public static string folder
         {
-            get { return root; }
             set
             {
                 root = value;
@@ -157,10 +154,10 @@ namespace UnityEngine
 
     public static class Screen
     {
-        public static int height { get; set; } = 1080;
+        public static int height => 1080;
     }
 
-    public class Canvas : Behaviour
+    public static class Canvas
     {
         public static void ForceUpdateCanvases()
         {

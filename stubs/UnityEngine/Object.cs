@@ -131,10 +131,7 @@ namespace UnityEngine
         }
     }
 
-    public class Behaviour : Component
-    {
-        public bool enabled = true;
-    }
+    public class Behaviour : Component { }
 
     public class MonoBehaviour : Behaviour
     {
@@ -154,13 +151,7 @@ namespace UnityEngine
         public Vector3 localScale = new Vector3(1f, 1f, 1f);
         public Vector3 position;
 
-        public Transform parent
-        {
-            get { return parentTransform; }
-            set { SetParent(value); }
-        }
-
-        public int childCount => children.Count;
+        public Transform parent => parentTransform;
 
         public void SetParent(Transform newParent)
         {
@@ -201,7 +192,7 @@ namespace UnityEngine
             return (T)CreateInstance(typeof(T));
         }
 
-        public static ScriptableObject CreateInstance(Type type)
+        internal static ScriptableObject CreateInstance(Type type)
         {
             var asset = (ScriptableObject)Activator.CreateInstance(type);
             SerializedFields.ApplyDefaults(asset);

@@ -143,7 +143,7 @@ namespace UnityEngine
 
         static List<MonoBehaviour> ActiveBehaviours()
         {
-            return objects.Where(go => go.activeInHierarchy).SelectMany(go => go.behaviours).Where(b => b.enabled).ToList();
+            return objects.Where(go => go.activeInHierarchy).SelectMany(go => go.behaviours).ToList();
         }
 
         static void Call(MonoBehaviour b, string message)

@@ -46,16 +46,6 @@ namespace UnityEngine
             this.b = b;
             this.a = a;
         }
-
-        public static implicit operator Color32(Color c)
-        {
-            return new Color32(ToByte(c.r), ToByte(c.g), ToByte(c.b), ToByte(c.a));
-        }
-
-        static byte ToByte(float f)
-        {
-            return (byte)Math.Round(Math.Clamp(f, 0f, 1f) * 255f);
-        }
     }
 
     [Serializable]
@@ -104,17 +94,12 @@ namespace UnityEngine
     {
         public float x, y, width, height;
 
-        public Rect(float x, float y, float width, float height)
+        public void Set(float x, float y, float width, float height)
         {
             this.x = x;
             this.y = y;
             this.width = width;
             this.height = height;
-        }
-
-        public void Set(float x, float y, float width, float height)
-        {
-            this = new Rect(x, y, width, height);
         }
     }
 
