@@ -105,6 +105,15 @@ public class GameScene
     }
 
     /// <summary>
+    /// The choice buttons on screen: those under choiceParent while the choice box shows. MMEngine's
+    /// choices list is emptied after a choice even when the next passage has put up its own.
+    /// </summary>
+    public List<Button> VisibleChoices()
+    {
+        return engine.choiceBox.activeSelf ? engine.choiceParent.Cast<Transform>().Select(t => t.GetComponent<Button>()).ToList() : new List<Button>();
+    }
+
+    /// <summary>
     /// What a player would see.
     /// </summary>
     public string Show()
@@ -116,9 +125,11 @@ public class GameScene
         if (e.DialogueTab.activeSelf)
         {
             lines.Add("text: " + e.dialogueText.text);
-            foreach (Button b in e.choiceBox.activeSelf ? e.choices : new List<Button>())
+            List<Button> choices = VisibleChoices();
+            for (int i = 0; i < choices.Count; i++)
             {
-                lines.Add("choice " + e.choices.IndexOf(b) + ": " + b.transform.GetChild(0).GetComponent<SuperTextMesh>().text + " [" + ChoiceState(b) + "]");
+                Button b = choices[i];
+                lines.Add("choice " + i + ": " + b.transform.GetChild(0).GetComponent<SuperTextMesh>().text + " [" + ChoiceState(b) + "]");
             }
             if (e.ContinueBtn.gameObject.activeSelf)
                 lines.Add("button: " + e.continueTxt.text);

@@ -67,9 +67,10 @@ static class Program
         {
             case "choose":
             case "hover":
-                if (!int.TryParse(arg, out n) || n < 0 || n >= e.choices.Count)
+                var choices = scene.VisibleChoices();
+                if (!int.TryParse(arg, out n) || n < 0 || n >= choices.Count)
                     return "there is no choice " + arg;
-                Button choice = e.choices[n];
+                Button choice = choices[n];
                 // A hover reaches a shown choice even where it can't be pressed.
                 string refusedChoice = words[0] == "hover" && choice.gameObject.activeSelf ? null : Refusal(choice, "choice " + n);
                 if (refusedChoice == null && words[0] == "hover")

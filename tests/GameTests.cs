@@ -42,7 +42,7 @@ public class GameTests : IDisposable
     int Int(string name) => e.parserData.ints.First(i => i.name == name).data;
     void Pick(int n) => Do(() => scene.VisibleGrid()[n].GetComponent<OvermapBtn>().SelectDial());
     void Ok() => Do(() => e.ProgressAttempt(false));
-    void Choose(int n) => Do(() => e.choices[n].GetComponent<ChoiceBtn>().SelectChoice());
+    void Choose(int n) => Do(() => scene.VisibleChoices()[n].GetComponent<ChoiceBtn>().SelectChoice());
 
     /// <summary>
     /// A new slot 1, the first node picked and entered, on to the Ball passage's choices.
@@ -55,7 +55,7 @@ public class GameTests : IDisposable
         Ok();
     }
 
-    string State(int n) => GameScene.ChoiceState(e.choices[n]);
+    string State(int n) => GameScene.ChoiceState(scene.VisibleChoices()[n]);
 
     [Fact]
     public void Start_resets_visited_fades_the_trees_in_and_shows_the_main_menu()
