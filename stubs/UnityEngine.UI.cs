@@ -36,6 +36,11 @@ namespace UnityEngine.UI
                 listeners.Add(listener);
             }
 
+            public void RemoveListener(Action<string> listener)
+            {
+                listeners.Remove(listener);
+            }
+
             internal void Invoke(string value)
             {
                 foreach (Action<string> listener in listeners.ToArray())

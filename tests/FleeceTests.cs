@@ -123,14 +123,16 @@ public class FleeceTests
     [Fact]
     public void Parser_fills_variables_conditions_inserts_and_visited()
     {
-        Story story = Use(P(1, "Main", ""), P(2, "Greeting", "Hello <<$Gold>>"), P(3, "Loop", "x<<#3>>"), P(4, "Named", "named<<#Loop>>"));
+        Story story = Use(P(1, "Main", ""), P(2, "Greeting", "Hello <<$Gold>>"), P(3, "Loop", "x<<#3>>"), P(4, "Named", "named<<#Loop>>"), P(5, "Echo", "a<<#Echo>>b<<#Echo>>"));
         Story.settings.visited.MarkVisited(story.passages[1]);
         Passage main = story.passages[0];
         string Parse(string text) => Story.settings.parser.Parse(text, true, main, true);
 
         Assert.Equal("5 -10 False True", Parse("<<$Gold>> <<$-Energy>> <<$!met>> <<$Gold > 4>>"));
         Assert.Equal("yes", Parse("<<if $met>>yes<<else>>no<<endif>>"));
-        Assert.Equal("b", Parse("<<if $Gold is 1>>a<<elseif $Gold is 5>>b<<else>>c<<endif>>"));
+        Assert.Equal("b end", Parse("<<if $Gold is 1>>a<<elseif $Gold is 5>>b<<else>>c<<endif>> end"));
+        Assert.Equal("b end", Parse("<<if $Gold is 1>>a<<elseif $Gold is 5>>b<<endif>> end"));
+        Assert.Equal("a end", Parse("<<if $Gold is 5>>a<<elseif $Gold is 5>>b<<endif>> end"));
         Assert.Equal("c", Parse("<<if $Gold is 1>>a<<elseif $Gold is 2>>b<<else>>c<<endif>>"));
         Assert.Equal(" end", Parse("<<if $shy>>hidden<<endif>> end"));
         Assert.Equal("seen", Parse("<<if #Greeting>>seen<<endif>><<if #!Greeting>>unseen<<endif>>"));
@@ -138,6 +140,7 @@ public class FleeceTests
         Assert.Equal("[Hello 5]", Parse("[<<#2>>]"));
         Assert.Equal("[Hello 5]", Parse("[<<#Greeting>>]"));
         Assert.Equal("x[PASSAGE NOT INSERTED TO PREVENT LOOP]", story.passages[2].parsedText);
+        Assert.Equal("a[PASSAGE NOT INSERTED TO PREVENT LOOP]b[PASSAGE NOT INSERTED TO PREVENT LOOP]", story.passages[4].parsedText);
         Assert.Equal("[PASSAGE ID NOT FOUND]", Parse("<<#9>>"));
         Assert.Contains("Nowhere", Parse("<<#Nowhere>>"));
 
@@ -155,10 +158,10 @@ public class FleeceTests
     [Fact]
     public void ParsedText_previews_without_changing_variables()
     {
-        Story story = Use(P(1, "Main", "<<set $Gold to 9>>Gold <<$Gold>>"));
+        Story story = Use(P(1, "Main", "<<set $Gold to 9>>Gold <<$Gold>><<#Shy>>"), P(2, "Shy", "<<set $shy to true>>"));
 
         Assert.Equal("Gold 5", story.passages[0].parsedText);
-        Assert.Equal("5", Vars.StringValue("Gold", false));
+        Assert.Equal(("5", "False"), (Vars.StringValue("Gold", false), Vars.StringValue("shy", false)));
         Story.settings.parser = null;
         Assert.Equal("[NO DEFINED PARSER]", story.passages[0].parsedText);
     }

@@ -164,6 +164,11 @@ public class GameTests : IDisposable
         Assert.Equal("She and Mala talk until dawn. Connection: 0", e.dialogueText.text);
         Assert.Equal(Color.green.ToString(), e.BackToOvermap.image.color.ToString());
         Assert.False(e.ContinueBtn.gameObject.activeSelf || e.choiceBox.activeSelf);
+
+        e.MyStory.passages.Add(new Passage("Ball (reprise)", new Vector2(), 70, e.MyStory.folders[0]) { text = "Again." });
+        e.queuedDial = "Ball (reprise)";
+        Do(e.LaunchDialogue);
+        Assert.Equal("Again.", e.dialogueText.text);
     }
 
     [Fact]
@@ -262,6 +267,14 @@ public class GameTests : IDisposable
         Do(e.LaunchDialogue);
         Do(e.FastForward);
         Assert.Equal(("Fork", 2), (e.VisitedPassages.Last().name, e.choices.Count));
+
+        // A single link shown as a choice leaves nothing to press on, so fast forward stops there.
+        gate.links[0].name = "[Open the gate]";
+        Do(e.LaunchDialogue);
+        Do(e.FastForward);
+        Assert.Equal("At the gate.", e.dialogueText.text);
+        Choose(0);
+        Assert.Equal(("Which way?", 2), (e.dialogueText.text, scene.VisibleChoices().Count));
     }
 
     [Fact]
@@ -269,6 +282,10 @@ public class GameTests : IDisposable
     {
         ToChoices();
         Choose(0);
+        // Another dialogue, Garden Party (unlocked at the end), is entered in between.
+        Do(e.tmpLaunchOverMap);
+        Pick(1);
+        Do(e.LaunchDialogue);
         Do(e.tmpLaunchOverMap);
         Pick(0);
         Do(e.LaunchDialLastEntry);
@@ -276,6 +293,8 @@ public class GameTests : IDisposable
         Assert.True(e.DialogueTab.activeSelf);
         Assert.StartsWith("\"Good evening", e.dialogueText.text);
         Assert.Equal(new[] { "Start", "Ball" }, e.VisitedPassages.Select(p => p.name));
+        Choose(1);
+        Assert.False(Saved("slot1/Ball/Ball.nav"));
     }
 
     [Fact]

@@ -92,8 +92,9 @@ public class ChoiceBtn : MonoBehaviour
             foreach (Fleece.DefaultParser.IntData myIntData in MMgr.parserData.ints)
             {
                 // The variable name is used as the regex pattern, so it matches anywhere inside
-                // the key, ignoring case. "Energy" would also match "MaxEnergy".
-                if (Regex.IsMatch(breakMod[0], myIntData.name,RegexOptions.IgnoreCase))
+                // the key, ignoring case. "Energy" would also match "MaxEnergy"; where a longer
+                // name matches too, that one is meant and this one is passed over.
+                if (Regex.IsMatch(breakMod[0], myIntData.name,RegexOptions.IgnoreCase) && !System.Array.Exists(MMgr.parserData.ints, other => other.name.Length > myIntData.name.Length && Regex.IsMatch(breakMod[0], other.name, RegexOptions.IgnoreCase)))
                 {
                     found = true;
                     int amount = int.Parse(breakMod[1]);
@@ -115,7 +116,7 @@ public class ChoiceBtn : MonoBehaviour
             // bool.
             foreach (Fleece.DefaultParser.BoolData myBoolData in MMgr.parserData.bools)
             {
-                if (Regex.IsMatch(breakMod[0], myBoolData.name,RegexOptions.IgnoreCase))
+                if (Regex.IsMatch(breakMod[0], myBoolData.name,RegexOptions.IgnoreCase) && !System.Array.Exists(MMgr.parserData.bools, other => other.name.Length > myBoolData.name.Length && Regex.IsMatch(breakMod[0], other.name, RegexOptions.IgnoreCase)))
                 {
                     found = true;
                     // A value other than true or false leaves the bool unchanged.

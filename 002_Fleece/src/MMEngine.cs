@@ -421,12 +421,13 @@
 
     public void FastForward() //this is to handle weird desyncs, in case we lose track of the decision somehow
     {
-      // Stops at a branch point (two or more links) or at an end (no links). Otherwise it advances
-      // one step and recurses, so the depth equals the run of single-link passages.
+      // Stops at a branch point (two or more links), at an end (no links) or where nothing waits to
+      // be pressed on (no continue button, as when a single link shows as a choice). Otherwise it
+      // advances one step and recurses, so the depth equals the run of single-link passages.
       if(drawstring.passage.links.Count > 1 || drawstring.passage.links.Count == 0)
       {
         return;
-      }else if(drawstring.passage.links.Count == 1) //move dial step forward when we aren't at a branchpoint.
+      }else if(drawstring.passage.links.Count == 1 && (dialogueText.reading || showingContinue)) //move dial step forward when we aren't at a branchpoint.
       {
         ProgressAttempt(false);
         FastForward();
@@ -653,7 +654,7 @@
       Vector2 newPos = new Vector2();
       newPos.x = -35f;
       newPos.y = 5f;
-      newLockIcon.transform.position = newPos;
+      newLockIcon.transform.localPosition = newPos;
       newLockIcon.gameObject.SetActive(false);
 
       string[] hoverTextRemoval = text.Split(']');
@@ -2018,7 +2019,7 @@
         {
           // Both tests must pass, so only a passage whose name is exactly equal to queuedDial
           // starts.
-          if (System.Text.RegularExpressions.Regex.IsMatch(d.name, queuedDial, System.Text.RegularExpressions.RegexOptions.IgnoreCase) && d.name == queuedDial)
+          if (System.Text.RegularExpressions.Regex.IsMatch(d.name, System.Text.RegularExpressions.Regex.Escape(queuedDial), System.Text.RegularExpressions.RegexOptions.IgnoreCase) && d.name == queuedDial)
           {
             // Cheat flags are rewritten on every launch, so switching cheats off also clears
             // LockedDialogues[2] and [3]. LockedStats[0] is only ever switched on here.
@@ -2057,6 +2058,7 @@
 
       public void LaunchDialLastEntry()
       {
+        currentDial = queuedDial;
         SkipToLine(queuedDial);
       }
 
@@ -2168,6 +2170,7 @@
         if(open)
         {
           BookmarkNameText.text = String.Empty;
+          BookmarkNameText.onValueChanged.RemoveListener(updateBMCustomName);
           BookmarkNameText.onValueChanged.AddListener(updateBMCustomName);
           // Saving stays disabled until the name field changes.
           SaveBMBtn.interactable = false;

@@ -149,7 +149,7 @@ namespace UnityEngine
         Transform parentTransform;
         readonly List<Transform> children = new List<Transform>();
         public Vector3 localScale = new Vector3(1f, 1f, 1f);
-        public Vector3 position;
+        public Vector3 localPosition;
 
         public Transform parent => parentTransform;
 

@@ -205,14 +205,13 @@ namespace Fleece
                 while (m.Success)
                 {
                     Passage p = Story.active.Find(m.Groups[1].ToString());
+                    int chainLength = insertedPassages.Count;
                     lineEnd += RemoveBlock(ref x, m.Index, m.Length, false);
                     if (p != null)
                     {
                         if (!insertedPassages.Contains(p.id))
                         {
-                            // By name, the embedded passage is always parsed with execute set to
-                            // true, whatever execute the caller passed.
-                            InsertPassage_string = Story.settings.parser.Parse(p.text, true, p, false);
+                            InsertPassage_string = Story.settings.parser.Parse(p.text, execute, p, false);
                         }
                         else
                         {
@@ -225,9 +224,9 @@ namespace Fleece
                     }
                     x = x.Insert(m.Index, InsertPassage_string);
                     lineEnd += InsertPassage_string.Length;
-                    // The chain is cleared after each name insert, so loop detection covers only
-                    // the passage being expanded at that point.
-                    insertedPassages.Clear();
+                    // The chain goes back to what it was before this insert, so the same passage
+                    // can be embedded again beside it while its own callers still count as a loop.
+                    insertedPassages.RemoveRange(chainLength, insertedPassages.Count - chainLength);
 
                     m = regex.Match(x, 0, lineEnd);
                 }
@@ -362,9 +361,7 @@ namespace Fleece
         /// </summary>
         private int ParseIf(ref string x, int lineEnd)
         {
-            // The elseif pattern is not among the required settings, although it is always
-            // compiled below.
-            if (Story.settings.ifRegex.Length > 0 && Story.settings.elseRegex.Length > 0 && Story.settings.endifRegex.Length > 0 && Story.settings.endifRegex.Length > 0)
+            if (Story.settings.ifRegex.Length > 0 && Story.settings.elseRegex.Length > 0 && Story.settings.endifRegex.Length > 0 && Story.settings.elseifRegex.Length > 0)
             {
                 Regex ifRegex = new Regex(Story.settings.ifRegex);
                 Regex elseRegex = new Regex(Story.settings.elseRegex);
@@ -440,9 +437,8 @@ namespace Fleece
                     Match elseMatch = elseRegex.Match(x, m.Index, contentEnd - m.Index);
                     firstElse = elseMatch.Success ? elseMatch.Index : -1;
 
-                    // Only an elseif that comes before the first else wins; if there is no else,
-                    // firstElse stays -1 and any elseif is ignored here.
-                    if (elseifMatch.Success && elseifMatch.Index < firstElse)
+                    // An elseif wins when it comes before the first else, or when there is no else.
+                    if (elseifMatch.Success && (firstElse < 0 || elseifMatch.Index < firstElse))
                     {
                         firstElse = elseifMatch.Index;
                     }
@@ -460,7 +456,10 @@ namespace Fleece
                             {
                                 // Only group 1 of the elseif match is removed; the text left
                                 // behind is read as a new if by the next pass, which is how an
-                                // elseif chain continues.
+                                // elseif chain continues. The endif goes back where it stood to
+                                // close that if, so the text after it is kept.
+                                x = x.Insert(contentEnd, end.Value);
+                                lineEnd += end.Length;
                                 lineEnd += RemoveBlock(ref x, elseifMatch.Groups[1].Index, elseifMatch.Groups[1].Length, true);
                             }
                             else if (elseMatch.Success)
