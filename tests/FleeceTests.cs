@@ -137,8 +137,7 @@ public class FleeceTests
         Assert.Equal(" end", Parse("<<if $shy>>hidden<<endif>> end"));
         Assert.Equal("seen", Parse("<<if #Greeting>>seen<<endif>><<if #!Greeting>>unseen<<endif>>"));
         Assert.Equal("True False", Parse("<<visited(Greeting)>> <<visited(4)>>"));
-        Assert.Equal("[Hello 5]", Parse("[<<#2>>]"));
-        Assert.Equal("[Hello 5]", Parse("[<<#Greeting>>]"));
+        Assert.Equal("[Hello 5][Hello 5]", Parse("[<<#Greeting>>][<<#2>>]"));
         Assert.Equal("x[PASSAGE NOT INSERTED TO PREVENT LOOP]", story.passages[2].parsedText);
         Assert.Equal("a[PASSAGE NOT INSERTED TO PREVENT LOOP]b[PASSAGE NOT INSERTED TO PREVENT LOOP]", story.passages[4].parsedText);
         Assert.Equal("[PASSAGE ID NOT FOUND]", Parse("<<#9>>"));

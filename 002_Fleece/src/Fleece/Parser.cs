@@ -167,6 +167,7 @@ namespace Fleece
                     // message is inserted.
                     int passageID = -100;
                     Passage p = null;
+                    int chainLength = insertedPassages.Count;
                     if (int.TryParse(m.Groups[1].ToString(), out passageID))
                     {
                         p = Story.active.Find(passageID);
@@ -191,6 +192,8 @@ namespace Fleece
                     }
                     x = x.Insert(m.Index, InsertPassage_string);
                     lineEnd += InsertPassage_string.Length;
+                    // As with names below, the chain goes back to what it was before this insert.
+                    insertedPassages.RemoveRange(chainLength, insertedPassages.Count - chainLength);
 
                     // Matching restarts from the start of the string, so inserted text that holds
                     // another reference is expanded as well; the insertedPassages check is what
