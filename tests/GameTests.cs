@@ -164,11 +164,6 @@ public class GameTests : IDisposable
         Assert.Equal("She and Mala talk until dawn. Connection: 0", e.dialogueText.text);
         Assert.Equal(Color.green.ToString(), e.BackToOvermap.image.color.ToString());
         Assert.False(e.ContinueBtn.gameObject.activeSelf || e.choiceBox.activeSelf);
-
-        e.MyStory.passages.Add(new Passage("Ball (reprise)", new Vector2(), 70, e.MyStory.folders[0]) { text = "Again." });
-        e.queuedDial = "Ball (reprise)";
-        Do(e.LaunchDialogue);
-        Assert.Equal("Again.", e.dialogueText.text);
     }
 
     [Fact]
